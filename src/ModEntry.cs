@@ -343,8 +343,8 @@ namespace SpicesOfLifeStardew
                     Game1.addHUDMessage(new HUDMessage(Helper.Translation.Get("hud.first_tasted", new { name = food.DisplayName, remainder = rem, perMilestone = per }), 2));
                 }
 
-                // Saved before the buffs are recalculated, so the persisted BonusHealth is the
-                // value from before this food until the next save.
+                // Saved before the buffs are recalculated, which saves again when the bonus
+                // changes.
                 SaveMyData();
                 RecalculateBuffs();
             }
@@ -453,8 +453,9 @@ namespace SpicesOfLifeStardew
                 Game1.player.health = Game1.player.maxHealth;
             }
 
-            // Updated in memory only; it is persisted on the next SaveMyData.
+            // Persisted with max health, so a reloaded save does not add the same bonus again.
             MyData.BonusHealth = desiredBonus;
+            SaveMyData();
         }
 
         private void OnAssetRequested(object sender, AssetRequestedEventArgs e)

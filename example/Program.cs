@@ -62,7 +62,7 @@ void Execute(string[] words)
             Console.WriteLine($"holding {item.DisplayName} ({item.QualifiedItemId})");
             break;
         case "eat":
-            Console.WriteLine($"eating {Game1.player.CurrentItem.DisplayName}");
+            Console.WriteLine($"eating {(Game1.player.CurrentItem ?? throw new InvalidOperationException("hold an item first")).DisplayName}");
             host.Eat();
             Console.WriteLine($"health {Game1.player.health}/{Game1.player.maxHealth}");
             break;
@@ -131,7 +131,7 @@ while ((line = Console.ReadLine()) != null)
         {
             Execute(words);
         }
-        catch (Exception e) when (e is not NullReferenceException || Game1.player == null)
+        catch (Exception e)
         {
             Console.WriteLine(usage.TryGetValue(words[0], out string text)
                 ? $"usage: {text}  ({(Game1.player == null ? "load a save first" : e.Message)})"

@@ -38,7 +38,7 @@ namespace StardewModdingAPI
                     int value = int.Parse(text);
                     // The menu's slider cannot go past its bounds.
                     if (value < (min ?? int.MinValue) || value > (max ?? int.MaxValue))
-                        throw new ArgumentOutOfRangeException(nameof(text), $"{value} is outside {min}-{max}.");
+                        throw new ArgumentOutOfRangeException(null, $"{value} is outside {min}-{max}.");
                     setValue(value);
                 }
             });

@@ -58,8 +58,8 @@ namespace StardewModdingAPI
 
         private class GameData
         {
-            public Dictionary<string, ObjectData> Objects;
-            public Dictionary<string, ShopData> Shops;
+            public Dictionary<string, ObjectData> Objects { get; set; }
+            public Dictionary<string, ShopData> Shops { get; set; }
         }
 
         /// <summary>The HUD messages and sounds, in order.</summary>

@@ -116,8 +116,13 @@ namespace StardewModdingAPI
         /// <summary>Loads an asset by name: the base game data or a mod's file, then every mod's edits.</summary>
         public object LoadAsset(string name)
         {
-            var data = JsonConvert.DeserializeObject<GameData>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
-            object asset = name == "Data/Objects" ? data.Objects : name == "Data/Shops" ? data.Shops : null;
+            object asset = null;
+            // A fresh copy of the base data each time, since the mods' edits change it.
+            if (name == "Data/Objects" || name == "Data/Shops")
+            {
+                var data = JsonConvert.DeserializeObject<GameData>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+                asset = name == "Data/Objects" ? data.Objects : data.Shops;
+            }
             var requests = new List<AssetRequestedEventArgs>();
             foreach (Mod mod in Mods)
             {

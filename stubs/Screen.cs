@@ -50,19 +50,26 @@ namespace StardewModdingAPI
         /// <summary>Draws the active menu as a frame of the game would, and writes it to a PNG.</summary>
         public static void Save(string file)
         {
+            using RenderTarget2D target = Draw(b => Game1.activeClickableMenu?.draw(b), Color.DarkOliveGreen);
+            using FileStream stream = File.Create(file);
+            target.SaveAsPng(stream, Width, Height);
+        }
+
+        /// <summary>A screen-sized target holding what the draw calls put on the background.</summary>
+        public static RenderTarget2D Draw(Action<SpriteBatch> draw, Color background)
+        {
             GraphicsDevice device = Game1.graphics.GraphicsDevice;
-            using var target = new RenderTarget2D(device, Width, Height);
+            var target = new RenderTarget2D(device, Width, Height);
             device.SetRenderTarget(target);
-            device.Clear(Color.DarkOliveGreen);
+            device.Clear(background);
             using (var batch = new SpriteBatch(device))
             {
                 batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, null, null);
-                Game1.activeClickableMenu?.draw(batch);
+                draw(batch);
                 batch.End();
             }
             device.SetRenderTarget(null);
-            using FileStream stream = File.Create(file);
-            target.SaveAsPng(stream, Width, Height);
+            return target;
         }
     }
 }

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Newtonsoft.Json.Linq;
 using StardewModdingAPI;
 using StardewValley;
-using StardewValley.Menus;
 using Xunit;
 
 namespace SpicesOfLifeStardew.Tests
@@ -141,8 +140,7 @@ namespace SpicesOfLifeStardew.Tests
                 Color[] screen = Play.Render(Game1.activeClickableMenu.draw);
                 Assert.Equal(Color.SaddleBrown, screen.At(Play.Slot(1).X - 20, Play.Slot(1).Y));
                 Assert.NotEqual(Color.SaddleBrown, screen.At(Play.Slot(2).X, Play.Slot(2).Y));
-                Color[] tooltip = Play.Render(b => IClickableMenu.drawToolTip(b, "Flavors tasted:\n- Apple\n- Strawberry\n- Wine\n", "Wine (3 tasted)", null));
-                Assert.Equal(0, Enumerable.Range(0, tooltip.Length).Count(i => tooltip[i].A == 255 && tooltip[i] != screen[i]));
+                Assert.Equal(0, Play.MissingFromToolTip(screen, "Flavors tasted:\n- Apple\n- Strawberry\n- Wine\n", "Wine (3 tasted)"));
             });
         }
 

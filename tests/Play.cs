@@ -2,6 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using StardewModdingAPI;
 using StardewValley;
+using StardewValley.Menus;
 
 // The game's state is static, as in the game, so the tests take turns.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -59,20 +60,17 @@ namespace SpicesOfLifeStardew.Tests
         /// <summary>What the draw calls put on a clear screen, as pixels.</summary>
         public static Color[] Render(Action<SpriteBatch> draw)
         {
-            GraphicsDevice device = Game1.graphics.GraphicsDevice;
-            using var target = new RenderTarget2D(device, Screen.Width, Screen.Height);
-            device.SetRenderTarget(target);
-            device.Clear(Color.Transparent);
-            using (var batch = new SpriteBatch(device))
-            {
-                batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, null, null);
-                draw(batch);
-                batch.End();
-            }
-            device.SetRenderTarget(null);
+            using RenderTarget2D target = Screen.Draw(draw, Color.Transparent);
             var pixels = new Color[Screen.Width * Screen.Height];
             target.GetData(pixels);
             return pixels;
+        }
+
+        /// <summary>How many pixels of the tooltip, drawn alone, the screen lacks.</summary>
+        public static int MissingFromToolTip(Color[] screen, string text, string title)
+        {
+            Color[] tooltip = Render(b => IClickableMenu.drawToolTip(b, text, title, null));
+            return Enumerable.Range(0, tooltip.Length).Count(i => tooltip[i].A == 255 && tooltip[i] != screen[i]);
         }
 
         public static Color At(this Color[] pixels, int x, int y) => pixels[y * Screen.Width + x];

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Newtonsoft.Json.Linq;
 using StardewModdingAPI;
 using StardewValley;
-using StardewValley.Menus;
 using Xunit;
 
 namespace SpicesOfLifeStardew.Tests
@@ -83,8 +82,7 @@ namespace SpicesOfLifeStardew.Tests
                 host.Click(Play.Next);
                 host.MoveMouse(Play.Slot(0).X, Play.Slot(0).Y);
                 Color[] screen = Play.Render(Game1.activeClickableMenu.draw);
-                Color[] tooltip = Play.Render(b => IClickableMenu.drawToolTip(b, "A spring tuber.", "Parsnip", null));
-                Assert.Equal(0, Enumerable.Range(0, tooltip.Length).Count(i => tooltip[i].A == 255 && tooltip[i] != screen[i]));
+                Assert.Equal(0, Play.MissingFromToolTip(screen, "A spring tuber.", "Parsnip"));
             });
         }
 

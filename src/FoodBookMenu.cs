@@ -196,11 +196,9 @@ namespace SpicesOfLifeStardew
         {
             if (CurrentPage == 0) return; // 封面不可右键
 
-            // Integer division truncates toward zero, so a click just left of or above the grid
-            // also maps to column or row 0. The check below only catches results that end up
-            // negative or too large.
-            int col = (x - startX) / (cellSize + padding);
-            int row = (y - startY) / (cellSize + padding);
+            // Rounded down, so a click just left of or above the grid gives -1 and is ignored.
+            int col = (int)Math.Floor((x - startX) / (double)(cellSize + padding));
+            int row = (int)Math.Floor((y - startY) / (double)(cellSize + padding));
             
             if (col >= 0 && col < columns && row >= 0 && row < rows)
             {
@@ -364,13 +362,12 @@ namespace SpicesOfLifeStardew
                             string idToRemove = DisplayIds[pendingDeleteIndex];
                             Game1.playSound("trashcan");
                             // Artisan slots hold a clean group key, not the stored entry, so an
-                            // exact removal can fail. The fallback then removes every entry whose
-                            // id reduces to that key, and also any entry that merely starts with
-                            // it.
+                            // exact removal can fail or take only the unflavoured entry. A group
+                            // then loses every entry whose id reduces to that key.
                             bool removed = Data.EatenFoods.Remove(idToRemove);
-                            if (!removed)
+                            if (!removed || ArtisanDetails.ContainsKey(idToRemove))
                             {
-                                Data.EatenFoods.RemoveWhere(id => id.StartsWith(idToRemove) || GetCleanId(id.Split(':')[0]) == idToRemove);
+                                Data.EatenFoods.RemoveWhere(id => GetCleanId(id.Split(':')[0]) == idToRemove);
                             }
                             LoadFoodData();
                         }

@@ -161,9 +161,11 @@ namespace SpicesOfLifeStardew.Tests
         [Fact]
         public void MarkedGroupIsDeletedWithAllItsFlavours()
         {
+            // An unflavoured wine kept without the "(O)" prefix, which the book groups the same.
+            string save = Path.GetTempFileName();
+            File.WriteAllText(save, """{"modData": {"SpicesOfLife_Progress": "{\"EatenFoods\": [\"(O)24:name:Parsnip\", \"348\"]}"}}""");
             Play.Run(host =>
             {
-                host.Eat("(O)24");
                 host.Eat("(O)348", "(O)613");
                 host.Eat("(O)348", "(O)400");
                 OpenBook(host);
@@ -182,7 +184,7 @@ namespace SpicesOfLifeStardew.Tests
                 host.Hold("(O)348", "(O)613");
                 host.Press(SButton.J);
                 Assert.Contains("HUD [quest] Apple Wine: not yet eaten.", host.Said());
-            });
+            }, save: save);
         }
 
         [Fact]

@@ -330,7 +330,7 @@ namespace SpicesOfLifeStardew
                     else
                     {
                         // Standard flavor message when capped and already notified
-                        Game1.addHUDMessage(new HUDMessage(Helper.Translation.Get("hud.new_flavor", new { name = food.DisplayName }), 2));
+                        Game1.addHUDMessage(new HUDMessage(Helper.Translation.Get("hud.new_flavor", new { name = food.DisplayName }), HUDMessage.newQuest_type));
                     }
                 }
                 else if (rem == 0)
@@ -340,7 +340,7 @@ namespace SpicesOfLifeStardew
                 }
                 else
                 {
-                    Game1.addHUDMessage(new HUDMessage(Helper.Translation.Get("hud.first_tasted", new { name = food.DisplayName, remainder = rem, perMilestone = per }), 2));
+                    Game1.addHUDMessage(new HUDMessage(Helper.Translation.Get("hud.first_tasted", new { name = food.DisplayName, remainder = rem, perMilestone = per }), HUDMessage.newQuest_type));
                 }
 
                 // Saved before the buffs are recalculated, which saves again when the bonus

@@ -223,10 +223,10 @@ namespace SpicesOfLifeStardew
             {
                 // A preserved id is tried first; an empty string or a non-positive number falls
                 // through to the sheet index.
-                var pField = Helper.Reflection.GetField<object>(obj, "preservedItemId", false);
-                if (pField != null)
+                var preservedIdField = Helper.Reflection.GetField<object>(obj, "preservedItemId", false);
+                if (preservedIdField != null)
                 {
-                    var raw = pField.GetValue();
+                    var raw = preservedIdField.GetValue();
                     var inner = TryGetNetValue(raw);
                     if (inner is string s && !string.IsNullOrEmpty(s))
                         return baseId + ":" + s;
@@ -238,10 +238,10 @@ namespace SpicesOfLifeStardew
 
             try
             {
-                var pField2 = Helper.Reflection.GetField<object>(obj, "preservedParentSheetIndex", false);
-                if (pField2 != null)
+                var preservedIndexField = Helper.Reflection.GetField<object>(obj, "preservedParentSheetIndex", false);
+                if (preservedIndexField != null)
                 {
-                    var raw = pField2.GetValue();
+                    var raw = preservedIndexField.GetValue();
                     var inner = TryGetNetValue(raw);
                     if (inner != null)
                     {

@@ -103,7 +103,7 @@ namespace SpicesOfLifeStardew
                 "348", "344", "350", "342", 
                 "459", "812", "447", "DriedFruit", "dried", "SmokedFish"
             };
-            var uniqueArtisanCount = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            var shownArtisanGroups = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             
             foreach (var entry in Data.EatenFoods)
             {
@@ -129,14 +129,14 @@ namespace SpicesOfLifeStardew
                     if (parts.Length > 1)
                     {
                         string rawKey = parts[1];
-                        string fmt = rawKey;
+                        string flavorKey = rawKey;
                         if (rawKey.StartsWith("name:"))
                         {
                             // A "name:" prefix marks a stored name in which "_" stands for ":",
                             // e.g. "name:(O)_613" becomes "(O):613" before lookup.
-                            fmt = rawKey.Substring(5).Replace("_", ":");
+                            flavorKey = rawKey.Substring(5).Replace("_", ":");
                         }
-                        flavorName = ResolveDisplayName(fmt);
+                        flavorName = ResolveDisplayName(flavorKey);
                     }
                     else
                     {
@@ -150,10 +150,10 @@ namespace SpicesOfLifeStardew
 
                     // Only the first flavour of a group adds a slot, so the group keeps the grid
                     // position of its earliest entry.
-                    if (!uniqueArtisanCount.Contains(groupKey))
+                    if (!shownArtisanGroups.Contains(groupKey))
                     {
                         DisplayIds.Add(groupKey);
-                        uniqueArtisanCount.Add(groupKey);
+                        shownArtisanGroups.Add(groupKey);
                     }
                 }
                 else
@@ -481,11 +481,11 @@ namespace SpicesOfLifeStardew
             b.Draw(Game1.staminaRect, new Rectangle(barX, barY, barWidth, barHeight), Color.LightGray);
             
             int total = TotalEatenCount; // 完全顺延，使用累积尝过的食物总数。实现轻松舒缓上升！
-            int milestone = Math.Max(1, Config.FoodsPerMilestone);
+            int perMilestone = Math.Max(1, Config.FoodsPerMilestone);
             // The bar shows progress within the current milestone only, e.g. 23 foods at 10 per
             // milestone gives 3/10. A full multiple shows empty.
-            int progress = total % milestone;
-            float pct = (float)progress / (float)milestone;
+            int progress = total % perMilestone;
+            float pct = (float)progress / (float)perMilestone;
             
             // 翠绿填充
             if (pct > 0f)
@@ -506,7 +506,7 @@ namespace SpicesOfLifeStardew
             b.Draw(Game1.staminaRect, new Rectangle(heartX + 3, heartY + 2, 18, 12), Color.Red);
             b.Draw(Game1.staminaRect, new Rectangle(heartX + 21, heartY + 12, 8, 3), Color.Red);
             
-            string progStr = $"{progress} / {milestone}";
+            string progStr = $"{progress} / {perMilestone}";
             Vector2 progMeasure = Game1.smallFont.MeasureString(progStr);
             DrawShadowText(b, progStr, Game1.smallFont, new Vector2(centerX - progMeasure.X / 2f, barY + 30), Game1.textColor, 1.15f);
 

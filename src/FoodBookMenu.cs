@@ -45,8 +45,8 @@ namespace SpicesOfLifeStardew
         // 布局常量
         private int startX;
         private int startY;
-        private int cellSize = 56;
-        private int padding = 8;
+        private int cellSize = DefaultCellSize;
+        private int padding = DefaultPadding;
         private const int DefaultCellSize = 56;
         private const int DefaultPadding = 8;
         private int columns;
@@ -163,20 +163,17 @@ namespace SpicesOfLifeStardew
             }
             
             // 图鉴格子布局适配
-            int w = DefaultCellSize; // 缩小格子
-            int pad = DefaultPadding;
-            
             startX = xPositionOnScreen + 240;
             int gridEndX = xPositionOnScreen + width - 120;
             int gridWidth = Math.Max(1, gridEndX - startX);
             // With the default sizes: grid width 1280-240-120=920 and 920/64 gives 14 columns.
             // Height 960-80-160=720 and 720/64 gives 11 rows, so 154 slots per page.
-            columns = Math.Max(1, gridWidth / (w + pad));
+            columns = Math.Max(1, gridWidth / (DefaultCellSize + DefaultPadding));
             
             startY = yPositionOnScreen + 80; // 调高起始点，容纳大标题
             int gridEndY = yPositionOnScreen + height - 160;
             int gridHeight = Math.Max(1, gridEndY - startY);
-            rows = Math.Max(1, gridHeight / (w + pad));
+            rows = Math.Max(1, gridHeight / (DefaultCellSize + DefaultPadding));
             
             slotsPerPage = Math.Max(1, columns * rows);
             
@@ -480,12 +477,11 @@ namespace SpicesOfLifeStardew
             // 底板
             b.Draw(Game1.staminaRect, new Rectangle(barX, barY, barWidth, barHeight), Color.LightGray);
             
-            int total = TotalEatenCount; // 完全顺延，使用累积尝过的食物总数。实现轻松舒缓上升！
             int perMilestone = Math.Max(1, Config.FoodsPerMilestone);
             // The bar shows progress within the current milestone only, e.g. 23 foods at 10 per
             // milestone gives 3/10. A full multiple shows empty.
-            int progress = total % perMilestone;
-            float pct = (float)progress / (float)perMilestone;
+            int progress = TotalEatenCount % perMilestone;
+            float pct = (float)progress / perMilestone;
             
             // 翠绿填充
             if (pct > 0f)
@@ -533,8 +529,7 @@ namespace SpicesOfLifeStardew
             DrawShadowText(b, hpText, Game1.dialogueFont, new Vector2(centerX - 60, curY + 345), Game1.textColor, 1.05f);
             
             // 封面页码
-            string promptNext = "1";
-            Utility.drawTextWithShadow(b, promptNext, Game1.smallFont, new Vector2(centerX, yPositionOnScreen + height - 60), Game1.textColor);
+            Utility.drawTextWithShadow(b, "1", Game1.smallFont, new Vector2(centerX, yPositionOnScreen + height - 60), Game1.textColor);
         }
 
         private void DrawGridPage(SpriteBatch b)

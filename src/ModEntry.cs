@@ -277,7 +277,7 @@ namespace SpicesOfLifeStardew
             if (food == null || food.QualifiedItemId == "(O)" + ItemId)
                 return;
 
-            // Check 1: Edibility
+            // Edibility
             // Try to get stamina first, fallback to 'Edibility' for objects like Leek
             int edibility = food.staminaRecoveredOnConsumption();
             // Items that restore no stamina fall back to raw Edibility, so a zero stamina value
@@ -460,7 +460,7 @@ namespace SpicesOfLifeStardew
 
         private void OnAssetRequested(object sender, AssetRequestedEventArgs e)
         {
-            // 1. Add the Food Book Item
+            // Add the Food Book Item
             if (e.NameWithoutLocale.IsEquivalentTo("Data/Objects"))
             {
                 e.Edit(asset =>

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SpicesOfLifeStardew.Tests
 {
-    /// <summary>The rules that the jobs rest on.</summary>
+    /// <summary>The rules that the features rest on.</summary>
     public class RuleTests
     {
         private static string[] Eaten() =>
@@ -78,7 +78,7 @@ namespace SpicesOfLifeStardew.Tests
             Play.Run(host =>
             {
                 host.Eat("(O)24");
-                JobTests.OpenBook(host);
+                FeatureTests.OpenBook(host);
                 host.Click(Play.Next);
                 host.MoveMouse(Play.Slot(0).X, Play.Slot(0).Y);
                 Color[] screen = Play.Render(Game1.activeClickableMenu.draw);
@@ -93,7 +93,7 @@ namespace SpicesOfLifeStardew.Tests
             {
                 host.Eat("(O)24");
                 Assert.Equal(105, Game1.player.maxHealth);
-                JobTests.OpenBook(host);
+                FeatureTests.OpenBook(host);
                 host.Click(Play.Next);
                 host.RightClick(Play.Slot(0).X, Play.Slot(0).Y);
                 host.Click(Play.Slot(0).X + 18, Play.Slot(0).Y - 28);

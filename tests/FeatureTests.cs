@@ -7,8 +7,8 @@ using Xunit;
 
 namespace SpicesOfLifeStardew.Tests
 {
-    /// <summary>One test a job, through the mod as the host loads and joins it.</summary>
-    public class JobTests
+    /// <summary>One test a feature, through the mod as the host loads it.</summary>
+    public class FeatureTests
     {
         private const string Book = "(O)SpicesOfLife.Food_Book";
 

@@ -168,12 +168,12 @@ namespace SpicesOfLifeStardew
             int gridWidth = Math.Max(1, gridEndX - startX);
             // With the default sizes: grid width 1280-240-120=920 and 920/64 gives 14 columns.
             // Height 960-80-160=720 and 720/64 gives 11 rows, so 154 slots per page.
-            columns = Math.Max(1, gridWidth / (DefaultCellSize + DefaultPadding));
+            columns = Math.Max(1, gridWidth / (cellSize + padding));
             
             startY = yPositionOnScreen + 80; // 调高起始点，容纳大标题
             int gridEndY = yPositionOnScreen + height - 160;
             int gridHeight = Math.Max(1, gridEndY - startY);
-            rows = Math.Max(1, gridHeight / (DefaultCellSize + DefaultPadding));
+            rows = Math.Max(1, gridHeight / (cellSize + padding));
             
             slotsPerPage = Math.Max(1, columns * rows);
             
